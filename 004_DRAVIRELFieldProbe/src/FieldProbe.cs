@@ -149,7 +149,7 @@ namespace DRAVIREL.FieldProbe
          if (values.Length == 3)
          {
             value.model = values[1];
-            value.firmware = values[2];
+            value.firmware = values[2].TrimEnd();
             attached = SendCommand("SN?", true, 20);
             // TrimEnd removes the terminator and any trailing whitespace.
             value.serial = attached.TrimEnd();
