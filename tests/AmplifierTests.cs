@@ -22,7 +22,7 @@ public class AmplifierTests
     static Amplifier Connect(Instrument instrument, string model, string commandSet = null)
     {
         Amplifier amp = Amp(model, commandSet);
-        amp.Initialize("TCPIP0::127.0.0.1::" + instrument.Port + "::SOCKET", reset: false);
+        amp.Initialize(SystemControllerTests.Tcp(instrument), reset: false);
         return amp;
     }
 

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using DRAVIREL.FieldProbe;
 using StandIn;
@@ -6,24 +5,10 @@ using Xunit;
 
 public class FieldProbeTests
 {
-    /// <summary>A stand-in with one of the state files that the README's runs use.</summary>
-    static Instrument StandIn(string stateFile)
-    {
-        Instrument instrument = SystemControllerTests.StandIn();
-        foreach (string line in File.ReadAllLines("../../../../stubs/" + stateFile))
-            instrument.Take(line);
-        return instrument;
-    }
-
-    static string Tcp(Instrument instrument)
-    {
-        return "TCPIP0::127.0.0.1::" + instrument.Port + "::SOCKET";
-    }
-
     [Fact]
     public void FieldProbe_OverSerial_ReadsItsIDsAndData()
     {
-        using (Instrument instrument = StandIn("fieldprobe.txt"))
+        using (Instrument instrument = SystemControllerTests.StandInFrom("fieldprobe.txt"))
         {
             FieldProbe probe = new FieldProbe();
             Assert.Equal(0, probe.Initialize("COM3"));
@@ -42,11 +27,11 @@ public class FieldProbeTests
     [Fact]
     public void FieldAnalyzer_SettingsAreSentAndReadBack()
     {
-        using (Instrument instrument = StandIn("fieldanalyzer.txt"))
+        using (Instrument instrument = SystemControllerTests.StandInFrom("fieldanalyzer.txt"))
         {
             instrument.Take("IPM? => IPM,S,127.0.0.5");
             FieldAnalyzer analyzer = new FieldAnalyzer();
-            analyzer.Initialize(Tcp(instrument));
+            analyzer.Initialize(SystemControllerTests.Tcp(instrument));
             analyzer.ConfigureAmplitudeScale(0.3, Units.mWcm2);
             analyzer.ConfigureTimeBase(30);
             analyzer.ConfigureTriggerMode(TriggerMode.EXTERNAL);
@@ -74,10 +59,10 @@ public class FieldProbeTests
     [Fact]
     public void FieldAnalyzer_Readings()
     {
-        using (Instrument instrument = StandIn("fieldanalyzer.txt"))
+        using (Instrument instrument = SystemControllerTests.StandInFrom("fieldanalyzer.txt"))
         {
             FieldAnalyzer analyzer = new FieldAnalyzer();
-            analyzer.Initialize(Tcp(instrument), reset: false);
+            analyzer.Initialize(SystemControllerTests.Tcp(instrument), reset: false);
             Assert.Equal("DRAVIREL,NBM550,A-0101,2.4\n", analyzer.QueryID());
             ProbeID id = analyzer.QueryProbeID();
             Assert.Equal(new[] { "EF0391", "B-0202", "1.2", "LIN2" }, new[] { id.model, id.serial, id.firmware, id.linearization });
@@ -95,7 +80,7 @@ public class FieldProbeTests
     [Fact]
     public void FieldMonitor_SettingsAreSentAndReadBack()
     {
-        using (Instrument instrument = StandIn("fieldmonitor.txt"))
+        using (Instrument instrument = SystemControllerTests.StandInFrom("fieldmonitor.txt"))
         {
             FieldMonitor monitor = new FieldMonitor();
             Assert.Equal(0, monitor.Initialize("ASRL1::INSTR"));
@@ -125,10 +110,10 @@ public class FieldProbeTests
     [Fact]
     public void FieldMonitor_Readings()
     {
-        using (Instrument instrument = StandIn("fieldmonitor.txt"))
+        using (Instrument instrument = SystemControllerTests.StandInFrom("fieldmonitor.txt"))
         {
             FieldMonitor monitor = new FieldMonitor();
-            monitor.Initialize(Tcp(instrument), reset: false);
+            monitor.Initialize(SystemControllerTests.Tcp(instrument), reset: false);
             Assert.Equal("DRAVIREL,FS375,M-0303,3.1\r", monitor.QueryID());
             ErrorLog error = monitor.QueryErrorLog();
             Assert.Equal(new object[] { 1, "COMM LOST", 2 }, new object[] { error.number, error.error, error.channel });
@@ -147,11 +132,11 @@ public class FieldProbeTests
     [Fact]
     public void Analyzer_ChoosesRangesTimeBasesAndLimitsTheOffset_AndReadsZeroOnAFailedRead()
     {
-        using (Instrument instrument = StandIn("fieldanalyzer.txt"))
+        using (Instrument instrument = SystemControllerTests.StandInFrom("fieldanalyzer.txt"))
         {
             instrument.Take("SMP? => ERR");
             FieldAnalyzer analyzer = new FieldAnalyzer();
-            analyzer.Initialize(Tcp(instrument), reset: false);
+            analyzer.Initialize(SystemControllerTests.Tcp(instrument), reset: false);
             analyzer.ConfigureAmplitudeScale(0.1);
             analyzer.ConfigureAmplitudeScale(0.11);
             analyzer.ConfigureAmplitudeScale(10, Units.Wm2);
@@ -170,10 +155,10 @@ public class FieldProbeTests
     [Fact]
     public void Monitor_ClampsAndRoundsSampleRates_AndReadsEachDisplayLayout()
     {
-        using (Instrument instrument = StandIn("fieldmonitor.txt"))
+        using (Instrument instrument = SystemControllerTests.StandInFrom("fieldmonitor.txt"))
         {
             FieldMonitor monitor = new FieldMonitor();
-            monitor.Initialize(Tcp(instrument), reset: false);
+            monitor.Initialize(SystemControllerTests.Tcp(instrument), reset: false);
             foreach (int rate in new[] { 1, 12, 13, 99 })
                 monitor.ConfigureSampleRate(2, rate);
             instrument.Take("RD? => RD,---,2.5,---,4.5");

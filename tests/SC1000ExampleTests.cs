@@ -11,15 +11,13 @@ using Xunit;
 /// <summary>Drives Form1 as Program.Main starts it, on its own thread, under X.</summary>
 public class SC1000ExampleTests : IDisposable
 {
-    readonly Instrument instrument = SystemControllerTests.StandIn();
+    readonly Instrument instrument = SystemControllerTests.StandInFrom("sc1000.txt");
     Thread thread;
     Exception failure;
     Form1 form;
 
     public SC1000ExampleTests()
     {
-        foreach (string line in System.IO.File.ReadAllLines("../../../../stubs/sc1000.txt"))
-            instrument.Take(line);
         Start();
     }
 

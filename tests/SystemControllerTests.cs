@@ -22,6 +22,15 @@ public class SystemControllerTests
         return instrument;
     }
 
+    /// <summary>A stand-in with one of the state files that the README's runs use.</summary>
+    internal static Instrument StandInFrom(string stateFile)
+    {
+        Instrument instrument = StandIn();
+        foreach (string line in System.IO.File.ReadAllLines("../../../../stubs/" + stateFile))
+            instrument.Take(line);
+        return instrument;
+    }
+
     [Fact]
     public void SC1000_SwitchesCollectorsAnd12V_OverTcpAndGpib()
     {
@@ -47,7 +56,7 @@ public class SystemControllerTests
         }
     }
 
-    static string Tcp(Instrument instrument)
+    internal static string Tcp(Instrument instrument)
     {
         return "TCPIP0::127.0.0.1::" + instrument.Port + "::SOCKET";
     }
