@@ -15,19 +15,21 @@ public class SystemControllerTests
     /// <summary>Starts a stand-in with the given state and points VISA_STANDIN at it.</summary>
     internal static Instrument StandIn(params string[] state)
     {
-        Instrument instrument = new Instrument(0);
+        Instrument instrument = PointAt(new Instrument(0));
         foreach (string entry in state)
             instrument.Take(entry);
-        Environment.SetEnvironmentVariable("VISA_STANDIN", "127.0.0.1:" + instrument.Port);
         return instrument;
     }
 
     /// <summary>A stand-in with one of the state files that the README's runs use.</summary>
     internal static Instrument StandInFrom(string stateFile)
     {
-        Instrument instrument = StandIn();
-        foreach (string line in System.IO.File.ReadAllLines("../../../../stubs/" + stateFile))
-            instrument.Take(line);
+        return PointAt(new Instrument(0, "../../../../stubs/" + stateFile));
+    }
+
+    static Instrument PointAt(Instrument instrument)
+    {
+        Environment.SetEnvironmentVariable("VISA_STANDIN", "127.0.0.1:" + instrument.Port);
         return instrument;
     }
 
