@@ -18,6 +18,7 @@ namespace StandIn
         readonly Dictionary<string, string> replies = new Dictionary<string, string>();
         readonly Dictionary<string, string> stored = new Dictionary<string, string>();
         readonly List<string> received = new List<string>();
+        readonly List<Socket> connections = new List<Socket>();
 
         /// <summary>Listens on 127.0.0.1:port (0: any free port, told by Port).</summary>
         public Instrument(int port, string stateFile = null)
@@ -48,11 +49,29 @@ namespace StandIn
             }
         }
 
-        /// <summary>The commands received so far, in order.</summary>
+        /// <summary>The commands received so far, in order: it first waits (2 seconds at most)
+        /// until no connection waits to be accepted and no open one has unread input.</summary>
         public string[] Received()
         {
+            DateTime end = DateTime.Now.AddSeconds(2);
             lock (replies)
+            {
+                while (Unread() && DateTime.Now < end)
+                    Monitor.Wait(replies, 10);
                 return received.ToArray();
+            }
+        }
+
+        bool Unread()
+        {
+            try
+            {
+                return listener.Pending() || connections.Exists(socket => socket.Available > 0);
+            }
+            catch (InvalidOperationException)
+            {
+                return false;
+            }
         }
 
         public void Dispose()
@@ -66,52 +85,71 @@ namespace StandIn
             {
                 while (true)
                 {
-                    TcpClient client = listener.AcceptTcpClient();
+                    TcpClient client;
+                    lock (replies)
+                    {
+                        while (!listener.Pending())
+                            Monitor.Wait(replies, 10);
+                        client = listener.AcceptTcpClient();
+                        connections.Add(client.Client);
+                    }
                     new Thread(() => Serve(client)) { IsBackground = true }.Start();
                 }
             }
             catch (SocketException) { }
-            catch (ObjectDisposedException) { }
+            catch (InvalidOperationException) { }
         }
 
         void Serve(TcpClient client)
         {
             using (client)
             {
-                NetworkStream stream = client.GetStream();
+                Socket socket = client.Client;
                 StringBuilder line = new StringBuilder();
+                byte[] buffer = new byte[4096];
                 try
                 {
-                    int b;
-                    while ((b = stream.ReadByte()) >= 0)
-                    {
-                        if (b != '\n' && b != '\r')
+                    // A read and the commands it completes are taken under the lock, so that
+                    // Received() sees either unread input or every command it held.
+                    while (socket.Poll(-1, SelectMode.SelectRead))
+                        lock (replies)
                         {
-                            line.Append((char)b);
-                            continue;
+                            int count = socket.Receive(buffer);
+                            if (count == 0)
+                                return;
+                            for (int i = 0; i < count; i++)
+                                Receive(socket, line, buffer[i]);
                         }
-                        foreach (string command in line.ToString().Split(';'))
-                        {
-                            if (command.Trim() == "")
-                                continue;
-                            string reply;
-                            lock (replies)
-                            {
-                                received.Add(command.Trim());
-                                reply = Answer(command.Trim());
-                            }
-                            if (reply == null)
-                                continue;
-                            bool asWritten = reply.EndsWith("\\r") || reply.EndsWith("\\n");
-                            reply = reply.Replace("\\r", "\r").Replace("\\n", "\n") + (asWritten ? "" : ((char)b).ToString());
-                            byte[] bytes = Encoding.ASCII.GetBytes(reply);
-                            stream.Write(bytes, 0, bytes.Length);
-                        }
-                        line.Clear();
-                    }
                 }
-                catch (IOException) { }
+                catch (SocketException) { }
+                finally
+                {
+                    lock (replies)
+                        connections.Remove(socket);
+                }
             }
+        }
+
+        void Receive(Socket socket, StringBuilder line, int b)
+        {
+            if (b != '\n' && b != '\r')
+            {
+                line.Append((char)b);
+                return;
+            }
+            foreach (string command in line.ToString().Split(';'))
+            {
+                if (command.Trim() == "")
+                    continue;
+                received.Add(command.Trim());
+                string reply = Answer(command.Trim());
+                if (reply == null)
+                    continue;
+                bool asWritten = reply.EndsWith("\\r") || reply.EndsWith("\\n");
+                reply = reply.Replace("\\r", "\r").Replace("\\n", "\n") + (asWritten ? "" : ((char)b).ToString());
+                socket.Send(Encoding.ASCII.GetBytes(reply));
+            }
+            line.Clear();
         }
 
         string Answer(string command)
