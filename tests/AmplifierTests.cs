@@ -98,7 +98,8 @@ public class AmplifierTests
             amp.ConfigureRFGain(50);
             amp.Configure_ALC_Threshold(25);
             amp.Configure_ALC_Response(3);
-            Assert.Equal(new uint[] { 49, 24, 3 }, new[] { amp.QueryRFGain(), amp.Query_ALC_Threshold(), amp.Query_ALC_Response() });
+            amp.Configure_ALC_DetectorGain(50);
+            Assert.Equal(new uint[] { 49, 24, 3, 49 }, new[] { amp.QueryRFGain(), amp.Query_ALC_Threshold(), amp.Query_ALC_Response(), amp.Query_ALC_DetectorGain() });
             Assert.Equal(12.5f, amp.QueryForwardPower());
             amp.Close();
         }

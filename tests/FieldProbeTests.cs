@@ -1,10 +1,19 @@
 using System.Linq;
+using System.Reflection;
 using DRAVIREL.FieldProbe;
+using Ivi.Visa;
+using NationalInstruments.Visa;
 using StandIn;
 using Xunit;
 
 public class FieldProbeTests
 {
+    /// <summary>The serial session that a driver opened.</summary>
+    static SerialSession Session(object driver)
+    {
+        return (SerialSession)driver.GetType().GetField("mbSession", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(driver);
+    }
+
     [Fact]
     public void FieldProbe_OverSerial_ReadsItsIDsAndData()
     {
@@ -12,6 +21,7 @@ public class FieldProbeTests
         {
             FieldProbe probe = new FieldProbe();
             Assert.Equal(0, probe.Initialize("COM3"));
+            Assert.Equal(SerialStopBitsMode.One, Session(probe).StopBits);
             ProbeID id = probe.QueryProbeID();
             Assert.Equal(new[] { "FP300", "12345", "1.02", "LIN1" }, new[] { id.model, id.serial, id.firmware, id.linearization });
             Assert.True(id.statusOK);
@@ -84,6 +94,7 @@ public class FieldProbeTests
         {
             FieldMonitor monitor = new FieldMonitor();
             Assert.Equal(0, monitor.Initialize("ASRL1::INSTR"));
+            Assert.Equal(SerialStopBitsMode.One, Session(monitor).StopBits);
             monitor.LocalMode();
             monitor.ConfigureDisplayMode(DisplayMode.MMA);
             monitor.ConfigureFrequencyCorrection(true);

@@ -125,8 +125,8 @@ public class SystemControllerTests
         {
             Serial serial = new Serial();
             Assert.Equal(0, serial.Initialize("ASRL1::INSTR", BaudRate: 9600, DataBits: 8));
-            Assert.Equal(new object[] { 9600, (short)8, true, (byte)10 },
-                new object[] { serial.Session.BaudRate, serial.Session.DataBits, serial.Session.TerminationCharacterEnabled, serial.Session.TerminationCharacter });
+            Assert.Equal(new object[] { 9600, (short)8, true, (byte)10, Ivi.Visa.SerialStopBitsMode.One },
+                new object[] { serial.Session.BaudRate, serial.Session.DataBits, serial.Session.TerminationCharacterEnabled, serial.Session.TerminationCharacter, serial.Session.StopBits });
             serial.Close();
             Assert.Equal(-1, serial.Initialize("COM3", BaudRate: 300));
             serial.Close();

@@ -40,7 +40,7 @@ namespace SC1000_Example
                 // The finally block restores the default cursor even when initialization throws.
                 Cursor.Current = Cursors.WaitCursor;
                 // Only a return of 0 enables Set All and loads the device state; any other value
-                // leaves the form as it was.
+                // disables Set All, since the earlier session is already closed.
                 if (sc.Initialize(txtAddress.Text) == 0) // use baud rate = true, 1200 'baud rate', flow control mode = none, parity = none, data bits = 7, default stop bits
                 {
                     btnSetAll.Enabled = true; // enable the other controls
@@ -56,6 +56,8 @@ namespace SC1000_Example
                     chkOC4.Checked = sc.QueryOpenCollector(4);
                     chk12V.Checked = sc.Query12V();
                 }
+                else
+                    btnSetAll.Enabled = false;
             }
             catch (Ivi.Visa.NativeVisaException)
             {

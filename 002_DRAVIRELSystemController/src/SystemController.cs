@@ -26,7 +26,7 @@ namespace DRAVIREL.SystemController
         /// <param name="DataBits">serial data bits (default 7)</param>
         /// <param name="StopBits">Serial stop bits</param>
         /// <returns>0 on success, -1 for an unsupported baud rate</returns>
-        public int Initialize(string VisaResourceName, bool reset = true, int BaudRate = 1200, Ivi.Visa.SerialFlowControlModes FlowControl = Ivi.Visa.SerialFlowControlModes.None, Ivi.Visa.SerialParity Parity = Ivi.Visa.SerialParity.None, short DataBits = 7, Ivi.Visa.SerialStopBitsMode StopBits = default(Ivi.Visa.SerialStopBitsMode))
+        public int Initialize(string VisaResourceName, bool reset = true, int BaudRate = 1200, Ivi.Visa.SerialFlowControlModes FlowControl = Ivi.Visa.SerialFlowControlModes.None, Ivi.Visa.SerialParity Parity = Ivi.Visa.SerialParity.None, short DataBits = 7, Ivi.Visa.SerialStopBitsMode StopBits = Ivi.Visa.SerialStopBitsMode.One)
         {
             // Only the resource manager is disposed here. The opened session stays live in
             // mbSession until Close.
@@ -52,9 +52,9 @@ namespace DRAVIREL.SystemController
                 SerialSession serial = (SerialSession)mbSession;
                 mbSession.TerminationCharacterEnabled = true;
                 mbSession.TerminationCharacter = 0x0A;
-                // An unsupported rate returns -1 after the session is already open. In that case
-                // no reset is sent, and the data bits, flow control, stop bits and parity stay
-                // unset. Close the session on this path.
+                // An unsupported rate closes the session that is already open and returns -1. In
+                // that case no reset is sent, and the data bits, flow control, stop bits and parity
+                // stay unset.
                 switch (BaudRate)
                 {
                     case 1200:
@@ -68,6 +68,7 @@ namespace DRAVIREL.SystemController
                         serial.BaudRate = BaudRate;
                         break;
                     default:
+                        mbSession.Dispose();
                         return -1;
                 };
 

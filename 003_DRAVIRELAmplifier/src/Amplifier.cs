@@ -73,7 +73,7 @@ namespace DRAVIREL.Amplifier
         /// <summary>
         /// Initializes the session for the given communication resource.
         /// </summary>
-        public int Initialize(string VisaResourceName, bool reset = true, int BaudRate = 1200, SerialFlowControlModes FlowControl = SerialFlowControlModes.None, SerialParity Parity = SerialParity.None, short DataBits = 7, SerialStopBitsMode StopBits = default(SerialStopBitsMode)) {
+        public int Initialize(string VisaResourceName, bool reset = true, int BaudRate = 1200, SerialFlowControlModes FlowControl = SerialFlowControlModes.None, SerialParity Parity = SerialParity.None, short DataBits = 7, SerialStopBitsMode StopBits = SerialStopBitsMode.One) {
 
             // The session stays open after the resource manager is disposed. It lives until
             // Close() is called.
@@ -92,9 +92,9 @@ namespace DRAVIREL.Amplifier
                     SerialSession serSession = (SerialSession)mbSession;
                     serSession.TerminationCharacterEnabled = true;
                     serSession.TerminationCharacter = (byte)'\n';
-                    // Only the listed standard rates are accepted. Any other rate returns -1
-                    // before data bits, flow control, stop bits or parity are applied, and the
-                    // unit is not reset, although the session is already open.
+                    // Only the listed standard rates are accepted. Any other rate closes the
+                    // session and returns -1 before data bits, flow control, stop bits or parity
+                    // are applied, and the unit is not reset.
                     switch (BaudRate) {
                         case 1200:
                         case 2400:
@@ -107,6 +107,7 @@ namespace DRAVIREL.Amplifier
                             serSession.BaudRate = BaudRate;
                             break;
                         default:
+                            mbSession.Dispose();
                             return -1;
                     }
                     serSession.DataBits = DataBits;
@@ -538,8 +539,7 @@ namespace DRAVIREL.Amplifier
             switch (Amp_CommandSet) {
                 case CommandSetType.FOUR_LINE:
                     // FOUR_LINE detector gain is 8-bit. For example, 50% gives 127.5, truncated to
-                    // "D127". The matching query below divides by 4095, not 255, so a value read
-                    // back will not equal the value set.
+                    // "D127". The matching query divides by 255 as well.
                     Gain = (uint)((double)(Gain / 100.0) * 255.0);
                     cmd = "D" + Gain.ToString();
                     SendCommand(cmd, out ignored, false, WAITAFTERSEND);
@@ -629,9 +629,9 @@ namespace DRAVIREL.Amplifier
                 case CommandSetType.FOUR_LINE:
                     cmd = "D?";
                     SendCommand(cmd, out Response, true, WAITAFTERSEND);
-                    // The reply is a letter followed by a 12-bit count. For example, "D2047" gives
+                    // The reply is a letter followed by an 8-bit count. For example, "D127" gives
                     // 49%, because the result is truncated.
-                    return (uint)(double.Parse(Response.Substring(1)) / 4095.0 * 100.0);
+                    return (uint)(double.Parse(Response.Substring(1)) / 255.0 * 100.0);
                 default:
                     cmd = "MSB?";
                     SendCommand(cmd, out Response, true, WAITAFTERSEND);

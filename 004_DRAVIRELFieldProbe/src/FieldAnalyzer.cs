@@ -341,10 +341,16 @@ namespace DRAVIREL.FieldProbe
 
          // The probe identity reply ends in CR rather than LF, so the terminator is switched only
          // for this read.
-         string response = SendCommand("I",true);
-
-         // restore the default
-         this.mbSession.TerminationCharacter = (byte)10;
+         string response;
+         try
+         {
+            response = SendCommand("I",true);
+         }
+         finally
+         {
+            // restore the default
+            this.mbSession.TerminationCharacter = (byte)10;
+         }
 
          // This assumes at least six comma-separated fields after the marker; a shorter reply
          // throws IndexOutOfRangeException.

@@ -99,7 +99,7 @@ namespace DRAVIREL.FieldProbe
 
       public int Initialize(string VisaResourceName, bool reset = true,
          int BaudRate = 19200, SerialFlowControlModes FlowControl = SerialFlowControlModes.None, 
-         SerialParity Parity = SerialParity.None, short DataBits = 8, SerialStopBitsMode StopBits = default(SerialStopBitsMode))
+         SerialParity Parity = SerialParity.None, short DataBits = 8, SerialStopBitsMode StopBits = SerialStopBitsMode.One)
       {
          // The resource manager is released straight away; this object owns the opened session
          // until Close.
@@ -121,8 +121,8 @@ namespace DRAVIREL.FieldProbe
             // config serial port
             switch (BaudRate)
             {
-               // Only these standard rates are accepted. Any other rate returns -1 before reset,
-               // with the session left open and only partly configured.
+               // Only these standard rates are accepted. Any other rate closes the session and
+               // returns -1 before reset.
                case 1200:
                case 2400:
                case 4800:
@@ -131,7 +131,7 @@ namespace DRAVIREL.FieldProbe
                case 38400:
                case 57600:
                case 115200: serSessionRef.BaudRate = BaudRate; break;
-               default: return -1;
+               default: mbSession.Dispose(); return -1;
             }
 
             // These are applied only on a serial interface; on other interfaces the serial

@@ -51,7 +51,7 @@ namespace DRAVIREL.FieldProbe
 
       public int Initialize(string VisaResourceName,
          int BaudRate = 19200, SerialFlowControlModes FlowControl = SerialFlowControlModes.None, 
-         SerialParity Parity = SerialParity.None, short DataBits = 8, SerialStopBitsMode StopBits = default(SerialStopBitsMode))
+         SerialParity Parity = SerialParity.None, short DataBits = 8, SerialStopBitsMode StopBits = SerialStopBitsMode.One)
       {
 
          using (ResourceManager rmSession = new ResourceManager())
@@ -73,8 +73,7 @@ namespace DRAVIREL.FieldProbe
             // config serial port
             switch (BaudRate)
             {
-               // An unsupported rate returns -1 with the session still open and only partly
-               // configured.
+               // An unsupported rate closes the session and returns -1.
                case 1200:
                case 2400:
                case 4800:
@@ -83,7 +82,7 @@ namespace DRAVIREL.FieldProbe
                case 38400:
                case 57600:
                case 115200: serSessionRef.BaudRate = BaudRate; break;
-               default: return -1;
+               default: mbSession.Dispose(); return -1;
             }
 
             serSessionRef.DataBits = DataBits;

@@ -16,7 +16,7 @@ namespace Ivi.Visa
 
     public enum SerialParity { None }
 
-    public enum SerialStopBitsMode { }
+    public enum SerialStopBitsMode { One = 10 }
 
     public class NativeVisaException : Exception
     {
