@@ -341,7 +341,7 @@ namespace DRAVIREL.Amplifier
                     // The percentage is scaled to a 12-bit count and zero-padded to four digits.
                     // For example, 50% gives 2047.5, truncated to 2047, sent as "G2047". 100%
                     // gives "G4095".
-                    uint gainCount = (uint)((((double)Gain) / 100.0) * 4095);
+                    uint gainCount = (uint)(Gain / 100.0 * 4095);
                     cmd = "G" + gainCount.ToString("D4");
                     break;
                 default:
@@ -504,7 +504,7 @@ namespace DRAVIREL.Amplifier
                     }
                     // The percentage is scaled to a 12-bit count. For example, 25% gives 1023.75,
                     // truncated to "T1023".
-                    threshold = (uint)((double)(threshold / 100.0) * 4095.0);
+                    threshold = (uint)(threshold / 100.0 * 4095.0);
                     cmd = "T" + threshold.ToString();
                     SendCommand(cmd, out ignored, false, WAITAFTERSEND);
                     return;
@@ -540,7 +540,7 @@ namespace DRAVIREL.Amplifier
                 case CommandSetType.FOUR_LINE:
                     // FOUR_LINE detector gain is 8-bit. For example, 50% gives 127.5, truncated to
                     // "D127". The matching query divides by 255 as well.
-                    Gain = (uint)((double)(Gain / 100.0) * 255.0);
+                    Gain = (uint)(Gain / 100.0 * 255.0);
                     cmd = "D" + Gain.ToString();
                     SendCommand(cmd, out ignored, false, WAITAFTERSEND);
                     return;

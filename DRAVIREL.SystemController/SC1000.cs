@@ -34,7 +34,7 @@ namespace DRAVIREL.SystemController
         {
             // Read the VISA status lines if the connection is over GPIB.
             if (mbSession.HardwareInterfaceType == Ivi.Visa.HardwareInterfaceType.Gpib)
-                return (mbSession.ReadStatusByte() == 0 ? false : true);
+                return mbSession.ReadStatusByte() != 0;
             // return false if type not Gpib
             return false;
         }

@@ -360,7 +360,7 @@ namespace DRAVIREL.SystemController
         private bool ParseState(int state, int bit)
         {
             // Example: state 0x0080 with bit 7 gives true.
-            return ((state & (1 << bit)) != 0 ? true : false);
+            return (state & (1 << bit)) != 0;
         }
 
         /// <summary>

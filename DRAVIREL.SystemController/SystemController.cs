@@ -70,7 +70,7 @@ namespace DRAVIREL.SystemController
                     default:
                         mbSession.Dispose();
                         return -1;
-                };
+                }
 
                 // These are set only after the baud rate has been accepted.
                 serial.DataBits = DataBits;
