@@ -785,13 +785,10 @@ namespace DRAVIREL.Amplifier
                     SendCommand(cmd, out Response, true, WAITAFTERSEND);
                     // OH? carries RF-on hours after a 3-character prefix, and OHP? carries
                     // power-on hours after a 4-character prefix.
-                    string sDigits = Response.Substring(3);
-                    RF_OnHours = Int32.Parse(sDigits);
-                    Response = "";
+                    RF_OnHours = Int32.Parse(Response.Substring(3));
                     cmd = "OHP?";
                     SendCommand(cmd, out Response, true, WAITAFTERSEND);
-                    sDigits = Response.Substring(4);
-                    PowerOnHours = Int32.Parse(sDigits);
+                    PowerOnHours = Int32.Parse(Response.Substring(4));
                     return;
                 default:
                     return;
