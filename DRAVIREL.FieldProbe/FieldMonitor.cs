@@ -222,25 +222,25 @@ namespace DRAVIREL.FieldProbe
          // through to the K branch.
          if (frequency > 999999000000.0)                      // Freq not above 999.999 GHz       
             frequency = 999999000000.0;                       // truncate if too big.
-         string increment;
+         string unit;
          if (frequency >= 1E9)
          {
             frequency /= 1E9;
-            increment = "G";
+            unit = "G";
          }
          else if (frequency >= 1E6)
          {
             frequency /= 1E6;
-            increment = "M";
+            unit = "M";
          }
          else
          {
             frequency /= 1E3;
-            increment = "K";
+            unit = "K";
          }
          // Sends three integer digits and three decimals. For example, 2.45e9 becomes
          // "FREQ,002.450G" and 915e6 becomes "FREQ,915.000M".
-         SendCommand(string.Format(CultureInfo.InvariantCulture, "FREQ,{0:000.000}{1}", frequency, increment), Query: false, WaitAfterSend: 100);
+         SendCommand(string.Format(CultureInfo.InvariantCulture, "FREQ,{0:000.000}{1}", frequency, unit), Query: false, WaitAfterSend: 100);
       }
 
       /// <summary>
